@@ -12,7 +12,6 @@ using System.Text;
 
 using Timer = System.Timers.Timer;
 using System.Collections.Concurrent;
-using RalbeNia.Common;
 namespace RalbeNia
 {
     /// <summary>

@@ -1,6 +1,9 @@
 using log4net.Repository;
 using System;
 
+// log4net reads log4net.config beside the executable the first time a logger is asked for.
+[assembly: log4net.Config.XmlConfigurator(ConfigFile = "log4net.config")]
+
 namespace RalbeNia
 {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using RalbeNia.Class;
 
 namespace RalbeNia
 {

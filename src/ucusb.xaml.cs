@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using RalbeNia.Class;
 
 namespace RalbeNia
 {
@@ -319,6 +318,7 @@ namespace RalbeNia
 
 
                 //refresh currentdevice
+                OpenNext();
                 _mainWindow.SetCurrentDevice(entityInfo);
             }
         }

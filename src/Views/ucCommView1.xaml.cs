@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using RalbeNia.Models;
 using RalbeNia.Views;
-using static DevHost.Models.DeviceInfo;
 
 namespace RalbeNia.Views
 {
