@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO.Ports;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using RalbeNia.Models;
@@ -71,7 +73,8 @@ namespace RalbeNia
             {
                 //释放扫描用的串口
                 SerialPortHelper.Close();
-                ComSerialPort.Init();
+                //只打开设备面板中设备的串口，跳过其余串口
+                ComSerialPort.Init(SerialPort.GetPortNames().Except(_panelDevices.Select(a => a.Com)).ToArray());
                 ComSerialPort.Start((com, length, data, value) =>
                 {
                     PnPEntityInfo device = _panelDevices.Find(a => a.Com == com);
