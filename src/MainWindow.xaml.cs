@@ -51,8 +51,8 @@ namespace RalbeNia
         }
 
         /// <summary>
-        /// Adds a chart for each device not yet in the panel, then reads all ports through
-        /// ComSerialPort and hands each value to the device on that port.
+        /// Adds a chart for each device not yet in the panel, then reads the panel devices' ports
+        /// through ComSerialPort and hands each value to the device on that port.
         /// </summary>
         public void AddDevices(List<PnPEntityInfo> devices)
         {
@@ -73,6 +73,9 @@ namespace RalbeNia
             {
                 //释放扫描用的串口
                 SerialPortHelper.Close();
+                //关闭并丢弃上次打开的串口：Start 每次都给列表中的串口再注册一个回调，数据会重复
+                ComSerialPort.Stop();
+                ComSerialPort.SerialPortList.Clear();
                 //只打开设备面板中设备的串口，跳过其余串口
                 ComSerialPort.Init(SerialPort.GetPortNames().Except(_panelDevices.Select(a => a.Com)).ToArray());
                 ComSerialPort.Start((com, length, data, value) =>
