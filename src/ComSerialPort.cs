@@ -43,11 +43,15 @@ namespace RalbeNia
         /// <summary>
         /// 当前com口参数集合 
         /// </summary>
-        public static Hashtable HtStatus = new Hashtable();
+        public static Hashtable HtStatus = Hashtable.Synchronized(new Hashtable());
         /// <summary>
         /// 当前com口参数类型集合
         /// </summary> 
-        public static Hashtable HtType = new Hashtable();
+        public static Hashtable HtType = Hashtable.Synchronized(new Hashtable());
+        /// <summary>
+        /// 当前com口还未处理完的接收数据
+        /// </summary>
+        private static Hashtable HtReceive = Hashtable.Synchronized(new Hashtable());
 
         /// <summary>
         /// 获取计算机上的可用串口加加入到对象回话
@@ -82,8 +86,8 @@ namespace RalbeNia
                     else
                         p = SerialPortList.Where(S => S.PortName == comName).ToList()[0];
 
-                    // If the open test throws, the error is logged and the status is not set to
-                    // 99, but the port stays in SerialPortList.
+                    // If the open test throws, the error is logged and the port is taken out of
+                    // SerialPortList.
                     if (IsOpenTest)
                     {
                         if (!p.IsOpen)
@@ -98,6 +102,7 @@ namespace RalbeNia
                 catch (Exception ex)
                 {
                     LogHelper.Error(ex.Message);
+                    SerialPortList.RemoveAll(S => S.PortName == comName);
                 }
             }
         }
@@ -125,12 +130,12 @@ namespace RalbeNia
                     serialPort.DataReceived += (object obj, SerialDataReceivedEventArgs b) =>
                     {
                         SerialPort sp = obj as SerialPort;
-                        // Each event handles only the bytes available at that moment, so all
-                        // parsing below works on this chunk alone.
+                        // Each event reads only the bytes available at that moment; they are joined
+                        // to what earlier events left for this port.
                         byte[] getByte = new byte[sp.BytesToRead];
                         sp.Read(getByte, 0, getByte.Length);
 
-                        StringBuilder builder = new StringBuilder();
+                        StringBuilder builder = new StringBuilder(HtReceive[sp.PortName] as string);
                         foreach (byte b2 in getByte)
                         {
                             builder.AppendFormat("{0:x2}", b2);
@@ -139,8 +144,22 @@ namespace RalbeNia
                         // "5A".
                         string hexString = builder.ToString().ToUpper();
 
-                        // The offsets below count from the start of the chunk, so the fields line
-                        // up only when the chunk begins with AA 55 82.
+                        // A reply can be split over several events or follow other bytes: it is
+                        // looked for on a byte boundary, bytes before it are dropped, and an
+                        // incomplete reply is kept for the next event.
+                        int start = hexString.IndexOf("AA5582");
+                        while (start % 2 == 1)
+                            start = hexString.IndexOf("AA5582", start + 1);
+                        if (start < 0 || hexString.Length < start + 8 || hexString.Length < start + 8 + Hex2Ten(hexString.Substring(start + 6, 2)) * 2)
+                        {
+                            HtReceive[sp.PortName] = start < 0 ? hexString.Substring(Math.Max(0, hexString.Length - 4)) : hexString.Substring(start);
+                            return;
+                        }
+                        int end = start + 8 + Hex2Ten(hexString.Substring(start + 6, 2)) * 2;
+                        HtReceive[sp.PortName] = hexString.Substring(end);
+                        // The offsets below count from the start of the reply, which now begins
+                        // with AA 55 82.
+                        hexString = hexString.Substring(start, end - start);
                         if (hexString.IndexOf("AA5582") > -1)
                         {
 
@@ -178,7 +197,7 @@ namespace RalbeNia
                                     var getValue2 = DataExpansion.JieMI2(devType, value);
                                     int getValue = Hex2Ten(getValue2);
                                     // Arguments are the port name, the payload length, the whole
-                                    // hex chunk and the decoded value in decimal.
+                                    // reply in hex and the decoded value in decimal.
                                     action.Invoke(sp.PortName, status, hexString, getValue.ToString());
                                 }
                                 catch (Exception ex)
@@ -201,6 +220,7 @@ namespace RalbeNia
                     // Status is reset to 0 just before opening, so the acknowledgment above fires
                     // on the first reply.
                     HtStatus[serialPort.PortName] = 0;
+                    HtReceive.Remove(serialPort.PortName);
 
                     //开启com口
                     try
@@ -220,9 +240,7 @@ namespace RalbeNia
                     catch (Exception ex)
                     {
                         System.Windows.MessageBox.Show("串口设备打开失败！[" + ex.Message + "]");
-                        // Rethrowing leaves the exception unhandled on this background thread,
-                        // which ends the process.
-                        throw;
+                        LogHelper.Error("串口设备打开失败！", ex);
                     }
                 })
                 {

@@ -137,7 +137,7 @@ namespace RalbeNia
         /// <summary>
         /// Reads only what is buffered at this moment, so one device frame can arrive split across
         /// several calls and subscribers must join the pieces. With no subscriber the bytes are
-        /// consumed and discarded.
+        /// consumed and discarded. Errors are logged.
         /// </summary>
         private void ReceHEX()
         {
@@ -150,6 +150,7 @@ namespace RalbeNia
             }
             catch (Exception ex)
             {
+                LogHelper.Error("serial port receive err.", ex);
             }
             finally
             {

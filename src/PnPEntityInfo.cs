@@ -59,9 +59,9 @@ namespace RalbeNia
         //实现IComparable接口，用于比较双串口端口号值
         public int CompareTo(string other)
         {
-            // Uses culture-sensitive string order, so "COM10" sorts before "COM2". A null ComValue
+            // A shorter port name sorts first, so "COM2" comes before "COM10". A null ComValue
             // throws.
-            return this.ComValue.CompareTo(other);
+            return other != null && this.ComValue.Length != other.Length ? this.ComValue.Length.CompareTo(other.Length) : this.ComValue.CompareTo(other);
         }
         //实现IComparable接口，用于比较双串口端口号值
         public int CompareTo(object obj)
@@ -71,7 +71,7 @@ namespace RalbeNia
                 peinfo = obj as PnPEntityInfo;
 
             // obj must be a PnPEntityInfo. Anything else leaves peinfo null, and this line throws.
-            return this.ComValue.CompareTo(peinfo.ComValue);
+            return this.CompareTo(peinfo.ComValue);
         }
 
         private List<DeviceDataPoint> _datas = new List<DeviceDataPoint>();

@@ -84,7 +84,7 @@ namespace RalbeNia
         }
 
         /// <summary>
-        /// Same query at 9600 without the delay. Returns true even when the port fails to open.
+        /// Same query at 9600 without the delay.
         /// </summary>
         public static bool GetDeviceType_9600(PnPEntityInfo entityInfo)
         {
@@ -104,7 +104,7 @@ namespace RalbeNia
             else
             {
                 ShowMesage("com open failed." + SpParm.strPortName);
-                
+                return false;
             }
             return true;
         }
@@ -159,7 +159,7 @@ namespace RalbeNia
                 {
                     Console.WriteLine("get dev type:" + str);
                     // The first byte of the reply (two hex characters) becomes Dev_Type. Replies
-                    // of one byte or less are ignored, and any exception here is swallowed.
+                    // of one byte or less are ignored, and any exception here is logged.
                     if (str.Length > 2)
                     {
                         string type = str.Substring(0, 2);
@@ -185,8 +185,9 @@ namespace RalbeNia
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.Error("receive data err.", ex);
             }
         }
     }
