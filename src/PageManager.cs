@@ -5,8 +5,8 @@ using RalbeNia.Views;
 namespace RalbeNia
 {
     /// <summary>
-    /// main must be assigned before any Load call. curPage is set only by LoadUserControl_Com, so
-    /// only that page is stopped when switching.
+    /// main must be assigned before any Load call. curPage is set by LoadUserControl_Com and
+    /// LoadUserControl_Digital, so the measuring page is stopped when switching.
     /// </summary>
     public class PageManager
     {
@@ -89,6 +89,7 @@ namespace RalbeNia
                 main.SetUserControl(user);
                 // Star runs only after the control has been placed in the window.
                 user.Star();
+                curPage = user;
 
             }
 

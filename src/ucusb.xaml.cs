@@ -39,8 +39,14 @@ namespace RalbeNia
 
 
 
+        //正在扫描时不再开始新的扫描
+        bool bScanning = false;
+
         private void btn_refresh_Click(object sender, RoutedEventArgs e)
         {
+            if (bScanning)
+                return;
+            bScanning = true;
             // Probing every port blocks for seconds, so it runs off the UI thread and only list
             // updates go through the Dispatcher.
             Task task = new Task(() =>
@@ -97,7 +103,7 @@ namespace RalbeNia
             {
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-
+                    bScanning = false;
                 }));
             });
         }
@@ -164,10 +170,14 @@ namespace RalbeNia
                                 pnpInfo.Add(tmpInfo);
                             }
                         }
+                        pnper?.Dispose();
+                        pnp.Dispose();
                     }
                 }
             }
 
+            pnpEntities?.Dispose();
+            searcher.Dispose();
             if (pnpInfo.Count == 0)
                 return null;
             else
@@ -282,7 +292,9 @@ namespace RalbeNia
 
         private void Connect(string com)
         {
-            // Only one device is connected at a time, since the selected list is cleared first.
+            // Only one device is connected at a time: the one connected before goes back to the
+            // unconnected list.
+            usbDeviceList.AddRange(usbDeviceSelectedList);
             usbDeviceSelectedList.Clear();
             if (SerialPortHelper.deviceList == null || SerialPortHelper.deviceList.Count <= 0)
                 return;
@@ -381,8 +393,8 @@ namespace RalbeNia
                     entity.Code = ini.ReadValue(s, "Code");
                     entity.Name = ini.ReadValue(s, "Name");
                     entity.Desc = ini.ReadValue(s, "Desc");
-                    // An empty or non-numeric value throws, and the catch below ends loading
-                    // silently at that sensor.
+                    // An empty or non-numeric value throws, and the catch below shows the error;
+                    // loading ends at that sensor.
                     entity.Accuracy = Convert.ToDouble(ini.ReadValue(s, "Accuracy"));
                     entity.Offset = Convert.ToDouble(ini.ReadValue(s, "Offset"));
                     entity.Min = Convert.ToDouble(ini.ReadValue(s, "Min"));
@@ -409,6 +421,8 @@ namespace RalbeNia
             }
             catch (Exception ex)
             {
+                LogHelper.Error("read sensor info err.", ex);
+                System.Windows.MessageBox.Show("Sensor info is wrong. Please check config files. " + ex.Message);
             }
         }
 

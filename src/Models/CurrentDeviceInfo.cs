@@ -65,11 +65,10 @@ namespace RalbeNia.Models
                 return !_isRunning;
             }
             set{
-                // This setter only notifies IsStop, so IsRunning bindings do not refresh when the
-                // state changes through here.
                 _isRunning = !value;
                 if (StaticPropertyChanged != null)
                 {
+                    StaticPropertyChanged(null, new PropertyChangedEventArgs("IsRunning"));
                     StaticPropertyChanged(null, new PropertyChangedEventArgs("IsStop"));
                 }
             }

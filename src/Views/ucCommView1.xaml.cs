@@ -29,6 +29,7 @@ namespace RalbeNia.Views
 
         //串口定时查询设备数据
         System.Timers.Timer timer = new System.Timers.Timer(500);
+        System.Timers.ElapsedEventHandler timerElapsed = null;
 
         //显示形态
         public bool bShowChart = true;
@@ -160,9 +161,10 @@ namespace RalbeNia.Views
             try
             {
                 string tmpRecvStr = HexHelper.byteToHexStr(bufSend);
-                // A device packet is complete only once the hex text ends with the CR LF pair "0D
-                // 0A"; chunks without it are appended and held until the terminator arrives.
-                if (!tmpRecvStr.Trim().EndsWith("0D 0A"))
+                // A device packet is complete only once the joined hex text ends with the CR LF pair
+                // "0D 0A", even when CR and LF come in different chunks; chunks without it are
+                // appended and held until the terminator arrives.
+                if (!(receviveStr + tmpRecvStr).Trim().EndsWith("0D 0A"))
                 {
                     receviveStr += tmpRecvStr;
                 }
@@ -216,7 +218,9 @@ namespace RalbeNia.Views
                                                 // switched off via isShowData.
                                                 if (host.dev_Item[i].Datas.Count > 0 && host.dev_Item[i].isShowData)
                                                 {
-                                                    this.WpfPlot1.Plot.AddScatter(xs.ToArray(), host.dev_Item[i].Datas.ToArray(),
+                                                    // Only as many samples as xs holds are plotted; a
+                                                    // packet may add more on the serial thread meanwhile.
+                                                    this.WpfPlot1.Plot.AddScatter(xs.ToArray(), host.dev_Item[i].Datas.GetRange(0, xs.Count).ToArray(),
                                                         color: host.dev_Item[i].lineColor, lineWidth: 1,
                                                         markerSize: 1,
                                                         markerShape: ScottPlot.MarkerShape.filledCircle,
@@ -249,8 +253,11 @@ namespace RalbeNia.Views
                     task.Start();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A packet that cannot be handled is dropped, so the next one starts clean.
+                receviveStr = "";
+                LogHelper.Error("receive data err.", ex);
             }
         }
 
@@ -266,9 +273,10 @@ namespace RalbeNia.Views
             SerialPortHelper.Open();
 
             timer.Interval = timerMillSeconds;
-            // Each call to Star adds another Elapsed handler to the same timer; calling it twice
-            // makes every tick run the query and the clock update twice.
-            timer.Elapsed += (object sender, System.Timers.ElapsedEventArgs eventArgs) =>
+            // The handler of an earlier Star is taken off first, so every tick runs the query and
+            // the clock update once.
+            timer.Elapsed -= timerElapsed;
+            timerElapsed = (object sender, System.Timers.ElapsedEventArgs eventArgs) =>
             {
                 try
                 {
@@ -298,6 +306,7 @@ namespace RalbeNia.Views
                 }
                 catch (Exception ex) { }
             };
+            timer.Elapsed += timerElapsed;
             timer.Enabled = true;
         }
 
