@@ -150,12 +150,12 @@ namespace RalbeNia
                         int start = hexString.IndexOf("AA5582");
                         while (start % 2 == 1)
                             start = hexString.IndexOf("AA5582", start + 1);
-                        if (start < 0 || hexString.Length < start + 8 || hexString.Length < start + 8 + Hex2Ten(hexString.Substring(start + 6, 2)) * 2)
+                        int end = start < 0 || hexString.Length < start + 8 ? int.MaxValue : start + 8 + Hex2Ten(hexString.Substring(start + 6, 2)) * 2;
+                        if (end > hexString.Length)
                         {
                             HtReceive[sp.PortName] = start < 0 ? hexString.Substring(Math.Max(0, hexString.Length - 4)) : hexString.Substring(start);
                             return;
                         }
-                        int end = start + 8 + Hex2Ten(hexString.Substring(start + 6, 2)) * 2;
                         HtReceive[sp.PortName] = hexString.Substring(end);
                         // The offsets below count from the start of the reply, which now begins
                         // with AA 55 82.
