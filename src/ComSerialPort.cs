@@ -166,12 +166,12 @@ namespace RalbeNia
                             // The fourth byte is the payload length in bytes. For example
                             // "AA558203..." gives 3, so the payload is 6 hex characters starting
                             // at offset 8.
-                            int status = Hex2Ten(hexString.Substring(6, 2));
-                            if (status == 1)
+                            int length = Hex2Ten(hexString.Substring(6, 2));
+                            if (length == 1)
                             {
                                 // A one-byte payload is the device type alone. It is acknowledged
                                 // and the port is moved to status 1.
-                                string getType = hexString.Substring(8, status * 2);
+                                string getType = hexString.Substring(8, length * 2);
 
                                 HtType[sp.PortName] = getType;
 
@@ -184,21 +184,21 @@ namespace RalbeNia
                             {
                                 try
                                 {
-                                    // A longer payload is one type byte followed by status-1 value
+                                    // A longer payload is one type byte followed by length-1 value
                                     // bytes. For example, payload "050102" gives type "05" and
                                     // value "0102". The type is parsed as decimal, so "12" becomes
                                     // 12, and "0A" throws and is logged.
-                                    var getStr = hexString.Substring(8, status * 2);
+                                    var getStr = hexString.Substring(8, length * 2);
                                     var type = getStr.Substring(0, 2);
                                     HtType[sp.PortName] = type;
-                                    var value = getStr.Substring(2, (status - 1) * 2);
+                                    var value = getStr.Substring(2, (length - 1) * 2);
                                     DeviceType devType = (DeviceType)int.Parse(type);
 
                                     var getValue2 = DataExpansion.JieMI2(devType, value);
                                     int getValue = Hex2Ten(getValue2);
                                     // Arguments are the port name, the payload length, the whole
                                     // reply in hex and the decoded value in decimal.
-                                    action.Invoke(sp.PortName, status, hexString, getValue.ToString());
+                                    action.Invoke(sp.PortName, length, hexString, getValue.ToString());
                                 }
                                 catch (Exception ex)
                                 {
@@ -233,7 +233,6 @@ namespace RalbeNia
                         var sendData = "AA 55 01 00 7C 30";
      
                         byte[] getbyte = HexStringToByte(sendData);
-                        byte[] getbyte2 = strToToHexByte(sendData);
 
                         SendWrite(serialPort, getbyte);
                     }
@@ -268,21 +267,6 @@ namespace RalbeNia
                 result[i] = Convert.ToByte(strHex.Substring(i * 2, 2), 16);
             }
             return result;
-        }
-
-        /// <summary>
-        /// 字符串转换为16进制的字节数组
-        /// </summary>
-        private static byte[] strToToHexByte(string hexString)
-        {
-            hexString = hexString.Replace(" ", "");
-            // Odd-length input ends in a pair containing a space, which Convert.ToByte rejects.
-            if ((hexString.Length % 2) != 0)
-                hexString += " ";
-            byte[] returnBytes = new byte[hexString.Length / 2];
-            for (int i = 0; i < returnBytes.Length; i++)
-                returnBytes[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
-            return returnBytes;
         }
 
 #region 进制转换
@@ -397,7 +381,6 @@ namespace RalbeNia
             //计时结束后执行读串口方法
             time.Elapsed += new ElapsedEventHandler((obj, events) =>
             {
-                System.Windows.Forms.Timer t = obj as System.Windows.Forms.Timer;
                 time.Stop();
                 time.Dispose();
                 action();
