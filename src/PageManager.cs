@@ -48,12 +48,9 @@ namespace RalbeNia
         #region 加载开始界面
         public static void LoadUserControl_Device_Open()
         {
-            if(curPage!=null)
+            if (curPage != null)
             {
-                if (curPage != null)
-                {
-                    curPage.Stop();
-                }
+                curPage.Stop();
             }
             ucDeviceOpen user = new ucDeviceOpen();
             user._mainWindow = main;
@@ -77,10 +74,7 @@ namespace RalbeNia
             {
                 if (curPage != null)
                 {
-                    if (curPage != null)
-                    {
-                        curPage.Stop();
-                    }
+                    curPage.Stop();
                 }
                  
                 ucDigitalOscilloscope user = new ucDigitalOscilloscope();
@@ -108,10 +102,7 @@ namespace RalbeNia
             {
                 if (curPage != null)
                 {
-                    if (curPage != null)
-                    {
-                        curPage.Stop();
-                    }
+                    curPage.Stop();
                 }
                 ucCommView1 user = new ucCommView1();
                 user._mainWindow = main;

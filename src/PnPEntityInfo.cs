@@ -66,9 +66,7 @@ namespace RalbeNia
         //实现IComparable接口，用于比较双串口端口号值
         public int CompareTo(object obj)
         {
-            PnPEntityInfo peinfo = null;
-            if (obj is PnPEntityInfo)
-                peinfo = obj as PnPEntityInfo;
+            PnPEntityInfo peinfo = obj as PnPEntityInfo;
 
             // obj must be a PnPEntityInfo. Anything else leaves peinfo null, and this line throws.
             return this.CompareTo(peinfo.ComValue);

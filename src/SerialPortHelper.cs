@@ -143,9 +143,8 @@ namespace RalbeNia
         public static bool SendCmd(string cmd)
         {
             lastSendCmd = cmd;
-            byte[] bufLight = HexHelper.ToHexByteArray(cmd);
-            bool rts = mySerialPort.ComSend(bufLight);
-            return rts;
+            byte[] bufCmd = HexHelper.ToHexByteArray(cmd);
+            return mySerialPort.ComSend(bufCmd);
         }
 
         //串口接收数据回调

@@ -37,7 +37,7 @@ namespace RalbeNia
         {
             try
             {
-                string lan = combobox_language.Text.ToString();
+                string lan = combobox_language.Text;
                 string filepath = AppDomain.CurrentDomain.BaseDirectory + "config.ini";
                 IniHelper ini = new IniHelper(filepath);
                 ini.Write("language", "lan", lan);
