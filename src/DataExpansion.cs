@@ -100,7 +100,6 @@ namespace RalbeNia
 
             step4(ref i);
 
-            int j = i;
             string hex = i.ToString("X2");
             Console.WriteLine(DeviceType.ID_SHT30.ToString() + "=>" + inputRange + "=>" + hex);
         }

@@ -27,9 +27,9 @@ namespace RalbeNia
 
             // X is hours since DateTime.MinValue as a double, so a reading 30 minutes later adds
             // 0.5. Formatter must use the same unit.
-            var humidityMapper = LiveCharts.Configurations.Mappers.Xy<DeviceDataPoint>()
-            .X(dayModel => (double)dayModel.DateTime.Ticks / TimeSpan.FromHours(1).Ticks)//use hours since X axis is in hours
-            .Y(dayModel => dayModel.Value);
+            var pointMapper = LiveCharts.Configurations.Mappers.Xy<DeviceDataPoint>()
+            .X(point => (double)point.DateTime.Ticks / TimeSpan.FromHours(1).Ticks)//use hours since X axis is in hours
+            .Y(point => point.Value);
 
             var gradientBrush = new LinearGradientBrush()
             {
@@ -48,7 +48,7 @@ namespace RalbeNia
                 PointGeometrySize = 0
             };
 
-            Series = new SeriesCollection(humidityMapper)
+            Series = new SeriesCollection(pointMapper)
             {
                 Line
             };

@@ -117,12 +117,12 @@ namespace RalbeNia
                 //update the sensor status
                 if (Models.CurrentDeviceInfo.CurrentPnPEntityInfo != null)
                 {
-                    SensorEntity sensorEntity1 = Models.CurrentDeviceInfo.CurrentPnPEntityInfo.SensorList.Find(a => a.Code == code);
-                    if (sensorEntity1 != null)
+                    SensorEntity sensorEntity = Models.CurrentDeviceInfo.CurrentPnPEntityInfo.SensorList.Find(a => a.Code == code);
+                    if (sensorEntity != null)
                     {
                         // Toggles the stored entity in place, so the change is visible to anything
                         // sharing the same SensorList.
-                        sensorEntity1.IsOpen = !sensorEntity1.IsOpen;
+                        sensorEntity.IsOpen = !sensorEntity.IsOpen;
                     }
                 }
                 // Called even when no sensor matched, so the main window always redraws after a
@@ -159,23 +159,23 @@ namespace RalbeNia
         {
             if (sender is Border)
             {
-                Border btn = sender as Border;
-                string code = btn.DataContext.ToString();
+                Border border = sender as Border;
+                string code = border.DataContext.ToString();
                 //update the sensor status
                 if (Models.CurrentDeviceInfo.CurrentPnPEntityInfo != null)
                 {
-                    SensorEntity sensorEntity1 = Models.CurrentDeviceInfo.CurrentPnPEntityInfo.SensorList.Find(a => a.Code == code);
-                    if (sensorEntity1 != null)
+                    SensorEntity sensorEntity = Models.CurrentDeviceInfo.CurrentPnPEntityInfo.SensorList.Find(a => a.Code == code);
+                    if (sensorEntity != null)
                     {
-                        sensorEntity1.IsOpen = !sensorEntity1.IsOpen;
-                        if (sensorEntity1.IsOpen)
+                        sensorEntity.IsOpen = !sensorEntity.IsOpen;
+                        if (sensorEntity.IsOpen)
                         {
                             // One colour marks an open sensor and the other a closed one; keep
                             // both in step with the colours used elsewhere for the same states.
-                            btn.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF009DE4"));
+                            border.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF009DE4"));
                         }
                         else
-                            btn.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF5B5289"));
+                            border.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF5B5289"));
                     }
                 }
                 _mainWindow.RefreshCurrentDeviceSensor();

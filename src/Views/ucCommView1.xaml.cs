@@ -321,8 +321,6 @@ namespace RalbeNia.Views
 
         void QueryData(string cmd)
         {
-            byte[] data = HexHelper.ToHexByteArray(cmd);
-
             if (SerialPortHelper.mySerialPort != null)
             {
                 //发送数据
@@ -402,7 +400,7 @@ namespace RalbeNia.Views
         /// </summary>
         private void btn_reset_Click(object sender, RoutedEventArgs e)
         {
-            var tmp = isAuto;
+            var wasAuto = isAuto;
 
             try
             {
@@ -432,7 +430,7 @@ namespace RalbeNia.Views
             }
             catch (Exception ex) { }
 
-            isAuto = tmp;
+            isAuto = wasAuto;
         }
 
         private void btn_download_Click(object sender, RoutedEventArgs e)
