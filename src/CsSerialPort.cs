@@ -101,7 +101,7 @@ namespace RalbeNia
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void SerialPortReceDataClick(object sender, SerialDataReceivedEventArgs e)
+        private void SerialPortReceData(object sender, SerialDataReceivedEventArgs e)
         {
             try
             {
@@ -204,7 +204,7 @@ namespace RalbeNia
                 m_nByteCnt = parm.nByteCnt;
                 m_strEnd = parm.strEnd;
                 //串口事件
-                SPserialPort.DataReceived += new SerialDataReceivedEventHandler(SerialPortReceDataClick);
+                SPserialPort.DataReceived += new SerialDataReceivedEventHandler(SerialPortReceData);
                 
                 bufData.Clear();
                 

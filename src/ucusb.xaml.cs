@@ -280,7 +280,7 @@ namespace RalbeNia
         }
 
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Button_Connect_Click(object sender, RoutedEventArgs e)
         {
             if (sender is Button)
             {
